@@ -311,6 +311,11 @@ namespace KDS_TextmapToImagemap
         {
             int currentType = 0;
 
+            names.Clear();
+            rules.Clear();
+            colors.Clear();
+            types.Clear();
+
             foreach (string convertRulesLine in convertRulesLines)
             {
                 string removedEmpty = Regex.Replace(convertRulesLine, " ", string.Empty);
