@@ -103,7 +103,10 @@ namespace KDS_TextmapToImagemap.Tests
             Assert.Contains("Path is not valid.", Run(MakeDirectory("test_folder"), "n"));
             Assert.Contains("Path is not valid.", Run(Path.Combine(MakeDirectory("parent"), "missing_map"), "n"));
             Assert.Contains("Path is not valid.", Run("", "n"));
+            Assert.Contains("Path is not valid.", Run(MakeDirectory("empty_map"), programDirectory, "n"));
             Assert.Contains("Path is not valid.", Run(MakeMap("wa\n", "aa\n"), MakeDirectory("no_rules"), "n"));
+            Assert.Contains("Path is not valid.", Run(MakeMap("wa\n", "aa\n"), "", "n"));
+            Assert.Contains("Path is not valid.", Run(MakeMap("wa\n", "aa\n"), Path.Combine(MakeDirectory("parent"), "missing", "resources_convert_rules.txt"), "n"));
             Assert.Contains("An error occured.", Run(MakeMap("wq\n", "aa\n"), programDirectory, "n"));
         }
     }

@@ -26,6 +26,7 @@ namespace KDS_TextmapToImagemap
 
             if (!pathSplit[pathSplit.Length - 1].Contains("map")) PathNotValid();
             if (!Directory.Exists(path)) PathNotValid();
+            if (!File.Exists(Path.Combine(path, "game_map.kds")) || !File.Exists(Path.Combine(path, "item_map.kds"))) PathNotValid();
 
             Console.WriteLine("Please enter the path of resources_convert_rules.txt");
             string pathRules = Console.ReadLine();
@@ -39,6 +40,14 @@ namespace KDS_TextmapToImagemap
                 convertRulesLines = File.ReadAllLines(pathRules);
             }
             catch (FileNotFoundException)
+            {
+                PathNotValid();
+            }
+            catch (DirectoryNotFoundException)
+            {
+                PathNotValid();
+            }
+            catch (ArgumentException)
             {
                 PathNotValid();
             }
