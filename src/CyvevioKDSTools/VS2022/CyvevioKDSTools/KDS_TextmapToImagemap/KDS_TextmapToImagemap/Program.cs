@@ -313,7 +313,7 @@ namespace KDS_TextmapToImagemap
 
         static int GetMatchingType(char symbol)
         {
-            return Convert.ToInt32(types[rules.IndexOf(symbol)]);
+            return types[rules.IndexOf(symbol)];
         }
 
         static void LoadRules(string[] convertRulesLines)
@@ -329,8 +329,7 @@ namespace KDS_TextmapToImagemap
             {
                 string removedEmpty = Regex.Replace(convertRulesLine, " ", string.Empty);
                 bool isEmpty = true;
-                string[] contents = removedEmpty.Split(',');
-                List<string> values = contents.OfType<string>().ToList();
+                List<string> values = removedEmpty.Split(',').ToList();
                 switch (values[0])
                 {
                     case "building:":
