@@ -11,7 +11,7 @@ namespace KDS_TextmapToImagemap
     internal class Program
     {
         static List<string> names = new List<string>();
-        static List<char> rules = new List<char>();
+        static List<char> symbols = new List<char>();
         static List<Color> colors = new List<Color>();
         static List<int> types = new List<int>();
 
@@ -304,16 +304,16 @@ namespace KDS_TextmapToImagemap
 
         static Color GetMatchingColor(char symbol)
         {
-            if (rules.IndexOf(symbol) == -1)
+            if (symbols.IndexOf(symbol) == -1)
             {
                 Error();
             }
-            return colors[rules.IndexOf(symbol)];
+            return colors[symbols.IndexOf(symbol)];
         }
 
         static int GetMatchingType(char symbol)
         {
-            return types[rules.IndexOf(symbol)];
+            return types[symbols.IndexOf(symbol)];
         }
 
         static void LoadRules(string[] convertRulesLines)
@@ -321,7 +321,7 @@ namespace KDS_TextmapToImagemap
             int currentType = 0;
 
             names.Clear();
-            rules.Clear();
+            symbols.Clear();
             colors.Clear();
             types.Clear();
 
@@ -355,7 +355,7 @@ namespace KDS_TextmapToImagemap
                     values[4] = values[4].Replace(")", string.Empty);
 
                     names.Add(values[0]);
-                    rules.Add(Convert.ToChar(values[1]));
+                    symbols.Add(Convert.ToChar(values[1]));
                     colors.Add(
                         Color.FromArgb(
                             Convert.ToInt32(values[2]),
