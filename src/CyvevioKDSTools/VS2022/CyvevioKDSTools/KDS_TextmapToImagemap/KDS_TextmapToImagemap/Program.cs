@@ -251,8 +251,8 @@ namespace KDS_TextmapToImagemap
             Console.ForegroundColor = ConsoleColor.Yellow;
             Console.WriteLine("Do you want us to delete the old game_map.kds and item_map.kds?");
             Console.WriteLine("y/n");
-            string ysno = Console.ReadLine();
-            switch (ysno)
+            string answer = Console.ReadLine();
+            switch (answer)
             {
                 case "y":
                     Console.WriteLine("Deleting files...");
@@ -279,9 +279,9 @@ namespace KDS_TextmapToImagemap
             Console.ForegroundColor = ConsoleColor.Cyan;
             Console.WriteLine("Do you want to restart?");
             Console.WriteLine("y/n");
-            string ysno = Console.ReadLine();
+            string answer = Console.ReadLine();
             Console.ForegroundColor = ConsoleColor.Green;
-            switch (ysno)
+            switch (answer)
             {
                 case "y":
                     Main();
