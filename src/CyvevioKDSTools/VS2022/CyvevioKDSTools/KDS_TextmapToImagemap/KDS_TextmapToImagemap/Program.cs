@@ -103,15 +103,15 @@ namespace KDS_TextmapToImagemap
             Bitmap enemiesBitmap = new Bitmap(gameMapSizeX, gameMapSizeY);
             Bitmap itemBitmap = new Bitmap(gameMapSizeX, gameMapSizeY);
 
-            Graphics buildingUI = Graphics.FromImage(buildingBitmap);
-            Graphics decorationUI = Graphics.FromImage(decorationBitmap);
-            Graphics enemiesUI = Graphics.FromImage(enemiesBitmap);
-            Graphics itemUI = Graphics.FromImage(itemBitmap);
+            Graphics buildingGraphics = Graphics.FromImage(buildingBitmap);
+            Graphics decorationGraphics = Graphics.FromImage(decorationBitmap);
+            Graphics enemiesGraphics = Graphics.FromImage(enemiesBitmap);
+            Graphics itemGraphics = Graphics.FromImage(itemBitmap);
 
-            buildingUI.Clear(Color.FromArgb(0, 0, 0, 0));
-            decorationUI.Clear(Color.FromArgb(0, 0, 0, 0));
-            enemiesUI.Clear(Color.FromArgb(0, 0, 0, 0));
-            itemUI.Clear(Color.FromArgb(0, 0, 0, 0));
+            buildingGraphics.Clear(Color.FromArgb(0, 0, 0, 0));
+            decorationGraphics.Clear(Color.FromArgb(0, 0, 0, 0));
+            enemiesGraphics.Clear(Color.FromArgb(0, 0, 0, 0));
+            itemGraphics.Clear(Color.FromArgb(0, 0, 0, 0));
 
             Console.WriteLine("Empty bitmaps generated.");
 
